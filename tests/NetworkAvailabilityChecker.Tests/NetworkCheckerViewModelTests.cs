@@ -24,16 +24,17 @@ namespace NetworkAvailabilityChecker.Tests
             int raised = 0;
             viewModel.PropertyChanged += (sender, e) => raised += e.PropertyName == "NetworkAdapter" ? 1 : 0;
 
-            Assert.True(viewModel.RefreshNetworkCommand.CanExecute(null));
-            foreach (bool refreshed in new[] { false, true })
+            void AssertOneListing()
             {
-                if (refreshed)
-                    viewModel.RefreshNetworkCommand.Execute(null);
-
                 // A newline before each interface, a blank line, then the time of the update.
                 Assert.Equal(interfaces + 3, viewModel.NetworkAdapter.Split(Environment.NewLine).Length);
                 Assert.Equal(1, Count(viewModel.NetworkAdapter, "Updated on "));
             }
+
+            AssertOneListing();
+            Assert.True(viewModel.RefreshNetworkCommand.CanExecute(null));
+            viewModel.RefreshNetworkCommand.Execute(null);
+            AssertOneListing();
             Assert.True(raised > 0);
         }
 
