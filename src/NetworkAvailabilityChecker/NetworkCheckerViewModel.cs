@@ -14,6 +14,8 @@ namespace NetworkAvailabilityChecker
         private string _message;
         private string _networkAdapter;
         private bool _canMonitorNetwork;
+        // Guards each change to the log, which address-change handlers write off the UI thread.
+        private readonly object _messageLock = new object();
 
         private ICommand _monitorNetworkCommand;
         private ICommand _refreshNetworkCommand;
@@ -75,13 +77,19 @@ namespace NetworkAvailabilityChecker
             private void OnMonitorNetwork(object param)
             {
                 // Each start or restart wipes the previous log.
-                Message = string.Empty;
+                lock (_messageLock)
+                {
+                    Message = string.Empty;
+                }
                 MonitorNetworkAvailability();
             }
 
             private void LogMessage(string message)
             {
-                Message = Message + Environment.NewLine + message;
+                lock (_messageLock)
+                {
+                    Message = Message + Environment.NewLine + message;
+                }
             }
             
             private void MonitorNetworkAvailability()
@@ -177,7 +185,7 @@ namespace NetworkAvailabilityChecker
                         )
                         continue;
 
-                    Message += Environment.NewLine + ni.Description + " -- " + ni.OperationalStatus.ToString();
+                    LogMessage(ni.Description + " -- " + ni.OperationalStatus.ToString());
                 }
             }
             private void GetNetworkAdapters(bool includeStatus = false)

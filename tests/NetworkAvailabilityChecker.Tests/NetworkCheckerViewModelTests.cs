@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Reflection;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace NetworkAvailabilityChecker.Tests
@@ -55,6 +57,22 @@ namespace NetworkAvailabilityChecker.Tests
             Assert.StartsWith(Environment.NewLine + ">>> Current Status...", viewModel.Message);
             Assert.Equal(1, Count(viewModel.Message, ">>> Current Status..."));
             Assert.Equal(1, Count(viewModel.Message, ">>> Start monitoring..."));
+        }
+
+        [Fact]
+        public void AddressChangesOnSeveralThreadsLoseNoLogLine()
+        {
+            var viewModel = new NetworkCheckerViewModel();
+            // The handler that NetworkChange calls off the UI thread on each address change.
+            MethodInfo handler = typeof(NetworkCheckerViewModel).GetMethod("OnNetworkAddressChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+            void AddressChanged() => handler.Invoke(viewModel, new object[] { null, EventArgs.Empty });
+
+            int before = Count(viewModel.Message, Environment.NewLine);
+            AddressChanged();
+            int perChange = Count(viewModel.Message, Environment.NewLine) - before;
+
+            Parallel.For(0, 4000, i => AddressChanged());
+            Assert.Equal(before + 4001 * perChange, Count(viewModel.Message, Environment.NewLine));
         }
 
         [Fact]
